@@ -365,6 +365,7 @@ namespace Gatherbook
 		{
 			// Map images and zone names must be ready before any tree or map is built.
 			setupMapInfo();
+			initMergeData();
 			FormLayout();
 		}
 
