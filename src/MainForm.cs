@@ -390,9 +390,9 @@ namespace Gatherbook
 			{
 				txtFile.Text = dlgOpen.FileName;
 				globalLastDir = dlgOpen.FileName;
-				// The dialog returns a full path, so the text before the last backslash is its
-				// folder. That folder becomes the start folder of the other dialogs.
-				globalLastDir = globalLastDir.Substring(0,globalLastDir.LastIndexOf('\\'));
+				// The dialog returns a full path, so Path.GetDirectoryName gives its folder.
+				// That folder becomes the start folder of the other dialogs.
+				globalLastDir = Path.GetDirectoryName(globalLastDir);
 				dlgOpen.InitialDirectory = globalLastDir;
 			}
 
@@ -435,7 +435,7 @@ namespace Gatherbook
 			{
 				String fname = dlgBackup.FileName;
 				globalLastDir = dlgBackup.FileName;
-				globalLastDir = globalLastDir.Substring(0,globalLastDir.LastIndexOf('\\'));
+				globalLastDir = Path.GetDirectoryName(globalLastDir);
 				dlgBackup.InitialDirectory = globalLastDir;
 
 				try
@@ -465,7 +465,7 @@ namespace Gatherbook
 			{
 				String fname = dlgImport.FileName;
 				globalLastDir = dlgImport.FileName;
-				globalLastDir = globalLastDir.Substring(0,globalLastDir.LastIndexOf('\\'));
+				globalLastDir = Path.GetDirectoryName(globalLastDir);
 				dlgImport.InitialDirectory = globalLastDir;
 					
 				backupLoad(fname,true,true);
@@ -485,7 +485,7 @@ namespace Gatherbook
 			{
 				String fname = dlgImport.FileName;
 				globalLastDir = dlgImport.FileName;
-				globalLastDir = globalLastDir.Substring(0,globalLastDir.LastIndexOf('\\'));
+				globalLastDir = Path.GetDirectoryName(globalLastDir);
 				dlgImport.InitialDirectory = globalLastDir;
 					
 				backupLoad(fname,false,false);
