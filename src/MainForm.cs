@@ -882,6 +882,8 @@ namespace Gatherbook
 						{
 							// loop to add sub nodes
 							ItemData dta = (ItemData) al[d];
+							if (dta.deleted)
+								continue;
 							tv_leaves = new TreeNode(dta.x + ", " + dta.y);
 							tv_leaves.Tag = new GatherPos(c,z,name,dta,tv_leaves);
 							tv_Cell.Nodes.Add(tv_leaves);
@@ -1214,6 +1216,7 @@ namespace Gatherbook
 					myCount.Value = cmGatherPos.item.count;
 					myCount.ShowDialog();
 					cmGatherPos.item.count = myCount.Value;
+					myCount.Dispose();
 					// The info box needs refreshing only if the edited node is the one on show.
 					if (this.cmGatherNode == tvGather.SelectedNode)
 						// If we've just changed the node we just pop'ed up
@@ -1233,6 +1236,7 @@ namespace Gatherbook
 					myCount.Value = gp.item.count;
 					myCount.ShowDialog();
 					gp.item.count = myCount.Value;
+					myCount.Dispose();
 					this.activateItem();
 					dataIsSavedVar=false;
 					this.DisenableButtons();
@@ -1249,8 +1253,8 @@ namespace Gatherbook
 			GatherPos gp = (GatherPos) node.Tag;
 			if (gp.item != null)
 			{
-				// Records are only flagged. They stay in allMergeData and mergeData, and the
-				// backup and Lua writers skip them.
+				// Records are only flagged. They stay in allMergeData and mergeData, and
+				// buildTable and the backup and Lua writers skip them.
 				gp.item.deleted = true;
 				node.Remove();
 			}

@@ -214,6 +214,9 @@ namespace Gatherbook.Tests {
 				h.Select("Eastern Kingdoms");
 				h.Menu(tree, "CmGatherDeleteClick");
 				Assert.Equal("Kalimdor > Darkshore > \"Copper Vein\" > 40.625, 30.375 x5", h.Tree());
+				// The file's spots fold into the deleted ones, which a merged load leaves out.
+				h.Click("MergeClick");
+				Assert.Equal("Kalimdor > Darkshore > \"Copper Vein\" > 40.65625, 30.40625 x5", h.Tree());
 
 				h.Select("Kalimdor", "Darkshore");
 				h.Menu((PictureBox)Assert.Single(h.Markers()), "CmGatherDeleteClick");
