@@ -851,32 +851,32 @@ namespace Gatherbook
 			// clear out the current set
 			tvGather.Nodes.Clear();
 
+			TreeNode tv_Continent = null;
 			TreeNode tv_Zone = null;
-			TreeNode tv_Item = null;
-			TreeNode tv_Cell = null;
+			TreeNode tv_Gatherable = null;
 
 			// Have a go at organizing primary into continents, secondary into zones
 			for (int c = 1; c <= 2; c++)
 			{
-				tv_Zone = new TreeNode(zoneText[c][0]);			// create a top level node for the continent
-				tv_Zone.Tag = new GatherPos(c,tv_Zone);
+				tv_Continent = new TreeNode(zoneText[c][0]);			// create a top level node for the continent
+				tv_Continent.Tag = new GatherPos(c,tv_Continent);
 
-				tv_Item=null;
+				tv_Zone=null;
 				for (int z = 1; z < zoneText[c].Length; z++)
 				{
-					tv_Item = new TreeNode(zoneText[c][z]);		// add a tree node for each zone of this continent
-					tv_Item.Tag = new GatherPos(c,z,tv_Item);
+					tv_Zone = new TreeNode(zoneText[c][z]);		// add a tree node for each zone of this continent
+					tv_Zone.Tag = new GatherPos(c,z,tv_Zone);
 
 					// Loop for each item
 					IDictionaryEnumerator myEnumerator = mergeData[c][z].GetEnumerator();
-					tv_Cell=null;
+					tv_Gatherable=null;
 					while ( myEnumerator.MoveNext() )
 					{
 						String name = (String) myEnumerator.Key;
 						ArrayList al= (ArrayList) myEnumerator.Value;
 
-						tv_Cell = new TreeNode(name);
-						tv_Cell.Tag = new GatherPos(c,z,name,tv_Cell);
+						tv_Gatherable = new TreeNode(name);
+						tv_Gatherable.Tag = new GatherPos(c,z,name,tv_Gatherable);
 						TreeNode tv_leaves = null;
 						for (int d=0 ; d < al.Count ; d++)
 						{
@@ -886,22 +886,22 @@ namespace Gatherbook
 								continue;
 							tv_leaves = new TreeNode(dta.x + ", " + dta.y);
 							tv_leaves.Tag = new GatherPos(c,z,name,dta,tv_leaves);
-							tv_Cell.Nodes.Add(tv_leaves);
+							tv_Gatherable.Nodes.Add(tv_leaves);
 						}
 
 						// Names, zones and continents without children are left out. An empty load
 						// therefore gives an empty tree, and DisenableButtons then turns off Save,
 						// Backup and Clear.
-						if (tv_Cell.Nodes.Count > 0)
-							tv_Item.Nodes.Add(tv_Cell);
+						if (tv_Gatherable.Nodes.Count > 0)
+							tv_Zone.Nodes.Add(tv_Gatherable);
 					}
 
-					if (tv_Item.Nodes.Count > 0)
-						tv_Zone.Nodes.Add(tv_Item);
+					if (tv_Zone.Nodes.Count > 0)
+						tv_Continent.Nodes.Add(tv_Zone);
 				}
 
-				if (tv_Zone.Nodes.Count > 0)
-					tvGather.Nodes.Add(tv_Zone);
+				if (tv_Continent.Nodes.Count > 0)
+					tvGather.Nodes.Add(tv_Continent);
 			}
 
 			tvGather.EndUpdate();
