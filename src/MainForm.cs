@@ -658,7 +658,7 @@ namespace Gatherbook
 			{
 				String line;
 				Boolean inSection = false;
-				Boolean inZone = false;
+				Boolean sectionDone = false;
 				int depth = 0;
 				ItemData id;
 
@@ -740,11 +740,11 @@ namespace Gatherbook
 									}
 									else if (depth == 1)
 									{
-										// Leaving GatherItems sets inZone, so any later
+										// Leaving GatherItems sets sectionDone, so any later
 										// GatherItems = { line is ignored and only the first such
 										// table is loaded.
 										inSection = false;
-										inZone = true;
+										sectionDone = true;
 									}
 
 									depth--;
@@ -755,7 +755,7 @@ namespace Gatherbook
 						{
 							// The opening line must match exactly, with no leading or trailing
 							// spaces.
-							if (!inZone && line == "GatherItems = {")
+							if (!sectionDone && line == "GatherItems = {")
 							{
 								depth = 1;
 								inSection = true;
