@@ -803,9 +803,8 @@ namespace Gatherbook
 			{
 				StringBuilder sb = new StringBuilder();
 
-				// This must stay identical to GatherbookHeader, or backupLoad refuses the file. A
-				// null or empty list yields an empty string with no header at all.
-				sb.Append("GatherableName\tContinent\tZone\tX\tY\tAbsX\tAbsY\tCount\tGType\tIcon\r\n");
+				// A null or empty list yields an empty string with no header at all.
+				sb.Append(GatherbookHeader + "\r\n");
 
 				IEnumerator myEnumerator = items.GetEnumerator();
 				while ( myEnumerator.MoveNext() )
