@@ -389,10 +389,9 @@ namespace Gatherbook
 			if (dlgOpen.ShowDialog() == DialogResult.OK)
 			{
 				txtFile.Text = dlgOpen.FileName;
-				globalLastDir = dlgOpen.FileName;
 				// The dialog returns a full path, so Path.GetDirectoryName gives its folder.
 				// That folder becomes the start folder of the other dialogs.
-				globalLastDir = Path.GetDirectoryName(globalLastDir);
+				globalLastDir = Path.GetDirectoryName(dlgOpen.FileName);
 				dlgOpen.InitialDirectory = globalLastDir;
 			}
 
@@ -434,8 +433,7 @@ namespace Gatherbook
 			if (dlgBackup.ShowDialog() == DialogResult.OK)
 			{
 				String fname = dlgBackup.FileName;
-				globalLastDir = dlgBackup.FileName;
-				globalLastDir = Path.GetDirectoryName(globalLastDir);
+				globalLastDir = Path.GetDirectoryName(fname);
 				dlgBackup.InitialDirectory = globalLastDir;
 
 				try
@@ -464,8 +462,7 @@ namespace Gatherbook
 			if (dlgImport.ShowDialog() == DialogResult.OK)
 			{
 				String fname = dlgImport.FileName;
-				globalLastDir = dlgImport.FileName;
-				globalLastDir = Path.GetDirectoryName(globalLastDir);
+				globalLastDir = Path.GetDirectoryName(fname);
 				dlgImport.InitialDirectory = globalLastDir;
 					
 				backupLoad(fname,true,true);
@@ -484,8 +481,7 @@ namespace Gatherbook
 			if (dlgImport.ShowDialog() == DialogResult.OK)
 			{
 				String fname = dlgImport.FileName;
-				globalLastDir = dlgImport.FileName;
-				globalLastDir = Path.GetDirectoryName(globalLastDir);
+				globalLastDir = Path.GetDirectoryName(fname);
 				dlgImport.InitialDirectory = globalLastDir;
 					
 				backupLoad(fname,false,false);
