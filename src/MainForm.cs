@@ -68,8 +68,6 @@ namespace Gatherbook
 
         public MainForm()
 		{
-			components = new Container();
-
 			// Create & add marker point PictureBoxes for the map
 			Bitmap mkr  = getMap("Marker");
 			for (int i = 0; i < pbMarker.Length; i++)
@@ -622,7 +620,6 @@ namespace Gatherbook
 			
 					// Read lines from the file until the end of 
 					// the file is reached.
-					id = new ItemData();
 					while ((line = sr.ReadLine()) != null) 
 					{
 						id.Parse(line);
